@@ -132,6 +132,9 @@ public class SnakeController : NetworkBehaviour
     [ClientRpc]
     void RpcAddPiece(NetworkIdentity identity)
     {
+        // 主機上伺服器已經加過這一節
+        if (isServer) return;
+
         GameObject go = identity.gameObject;
 
         snakePieces.Add(go.GetComponent<SnakePiece>());
@@ -212,17 +215,19 @@ public class SnakeController : NetworkBehaviour
         if (isLocalPlayer)
         {
             changeDir(newDir);
-            CmdChangeDir(newDir);
-        }
+            if (!isServer)
+                CmdChangeDir(newDir);
 
-        SFXManager.instance.PlayTurn();
+            SFXManager.instance.PlayTurn();
+        }
     }
 
     // 由本機玩家直接控制時才執行原本修改方向的方法(預測)
     void changeDir(Vector2 newDir)
     {
-        // 禁用掉頭功能
-        if (curDirection == -newDir) return;
+        // 禁用掉頭功能（與最後排入的方向比較）
+        Vector2 lastDir = moveInputQueue.Count > 0 ? moveInputQueue[moveInputQueue.Count - 1] : curDirection;
+        if (lastDir == -newDir) return;
 
         moveInputQueue.Add(newDir);
     }

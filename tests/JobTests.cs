@@ -97,6 +97,14 @@ public class JobTests : IDisposable
         Assert.Equal(Vector2.up, Scene.host.curDirection);
         Step(3);
         Assert.Equal(Vector2.right, Scene.host.curDirection);
+
+        Input.Press(KeyCode.UpArrow);
+        PlayerLoop.Frame(0.05f);
+        Input.Press(KeyCode.DownArrow);
+        PlayerLoop.Frame(0.05f);
+        Step(3);
+        Assert.Equal(Vector2.up, Scene.host.curDirection);
+        Assert.False(Scene.host.isDead);
     }
 
     [Fact]
@@ -132,10 +140,10 @@ public class JobTests : IDisposable
         Step();
         Assert.Equal(Scene.host.snakePieces.Select(p => (Vector2)p.transform.position), ((SnakeController.SnakeState)state.GetValue(Scene.host)).positions);
 
-        Vector2[] moved = Scene.other.snakePieces.Select(p => (Vector2)p.transform.position + Vector2.up).ToArray();
+        Vector2[] moved = Cells(Scene.other).Select(p => p + Vector2.up).ToArray();
         state.SetValue(Scene.other, new SnakeController.SnakeState { positions = moved, directions = new Vector2[moved.Length] });
         PlayerLoop.Frame(0.2f);
-        Assert.Equal(moved.Distinct(), Cells(Scene.other));
+        Assert.Equal(moved, Cells(Scene.other));
     }
 
     [Fact]
