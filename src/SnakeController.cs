@@ -11,7 +11,7 @@ public class SnakeController : NetworkBehaviour
     public GameObject snakePiecePrefab;
 
     [SyncVar] public Vector2 curDirection = Vector2.right;
-    public Vector2 startOffset = new Vector3(-10, -10);
+    public Vector2 startOffset = new Vector2(-10, -10);
 
     public float movingInterval = 0.2f;
     float moveTimer;
@@ -50,7 +50,7 @@ public class SnakeController : NetworkBehaviour
     public PlayerType playerType;
 
     // 添加結構來儲存蛇的狀態
-    [System.Serializable]
+    [Serializable]
     public struct SnakeState
     {
         public Vector2[] positions;
@@ -260,7 +260,6 @@ public class SnakeController : NetworkBehaviour
         }
 
         Vector2 oldHead = snakePieces[0].transform.position;
-        Vector2 oldTail = snakePieces[snakePieces.Count - 1].transform.position;
 
         for (int i = snakePieces.Count - 1; i > 0; i--)
         {
