@@ -49,7 +49,7 @@ public class SnakeController : NetworkBehaviour
     [SyncVar] public bool isDead = false;
     public PlayerType playerType;
 
-    // 添加結構來儲存蛇的狀態
+    // 儲存蛇的狀態
     [Serializable]
     public struct SnakeState
     {
@@ -334,7 +334,7 @@ public class SnakeController : NetworkBehaviour
         }
 
         Vector2 oldHead = snakePieces[0].transform.position;  // 保存原本的頭部位置
-        Vector2 oldTail = snakePieces[snakePieces.Count - 1].transform.position;  // 添加: 保存原本的尾部位置
+        Vector2 oldTail = snakePieces[snakePieces.Count - 1].transform.position;  // 保存原本的尾部位置
 
         for (int i = snakePieces.Count - 1; i > 0; i--)
         {
