@@ -214,7 +214,7 @@ public class SnakeController : NetworkBehaviour
     {
         if (isLocalPlayer)
         {
-            changeDir(newDir);
+            QueueDir(newDir);
             if (!isServer)
                 CmdChangeDir(newDir);
 
@@ -223,7 +223,7 @@ public class SnakeController : NetworkBehaviour
     }
 
     // 由本機玩家直接控制時才執行原本修改方向的方法(預測)
-    void changeDir(Vector2 newDir)
+    void QueueDir(Vector2 newDir)
     {
         // 禁用掉頭功能（與最後排入的方向比較）
         Vector2 lastDir = moveInputQueue.Count > 0 ? moveInputQueue[moveInputQueue.Count - 1] : curDirection;
@@ -235,7 +235,7 @@ public class SnakeController : NetworkBehaviour
     [Command]
     void CmdChangeDir(Vector2 newDir)
     {
-        changeDir(newDir);
+        QueueDir(newDir);
     }
 
     void PredictMove()
@@ -269,7 +269,7 @@ public class SnakeController : NetworkBehaviour
             snakePieces[i].isHead = false;
             snakePieces[i].transform.position = snakePieces[i - 1].transform.position;
 
-            BendData acBend = null;
+            BendData tailBend = null;
 
             foreach(BendData bend in bends)
             {
@@ -280,13 +280,13 @@ public class SnakeController : NetworkBehaviour
                     if (i != snakePieces.Count - 1)
                         break;
 
-                    acBend = bend;
+                    tailBend = bend;
                     break;
                 }
             }
 
-            if (acBend != null)
-                bends.Remove(acBend);
+            if (tailBend != null)
+                bends.Remove(tailBend);
         }
 
         // 頭部移動
@@ -344,7 +344,7 @@ public class SnakeController : NetworkBehaviour
             snakePieces[i].isHead = false;
             snakePieces[i].transform.position = snakePieces[i-1].transform.position;
 
-            BendData acBend = null;
+            BendData tailBend = null;
 
             foreach (BendData bend in bends)
             {
@@ -355,13 +355,13 @@ public class SnakeController : NetworkBehaviour
                     if (i != snakePieces.Count - 1)
                         break;
 
-                    acBend = bend;
+                    tailBend = bend;
                     break;
                 }
             }
 
-            if (acBend != null)
-                bends.Remove(acBend);
+            if (tailBend != null)
+                bends.Remove(tailBend);
         }
 
 
